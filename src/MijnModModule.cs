@@ -62,6 +62,7 @@ namespace Celeste.Mod.MijnCustomEinde
                 orig(self, level);
                 return;
             }
+            self.RemoveSelf();
             Player player = level.Tracker.GetEntity<Player>();
 
             // Once the flag is set, neither the custom nor the original cutscene plays again.

@@ -41,7 +41,7 @@ public class JobTests
         Assert.True(level.Session.GetFlag(Done));
         Assert.False(Has<BadelineCrying>(level));
         Assert.True(player.StateMachine.State == 0 && player.DummyAutoAnimate);
-        Assert.True(Has<CS06_BossEnd>(level));
+        Assert.False(Has<CS06_BossEnd>(level));
     }
 
     [Theory]
@@ -52,7 +52,7 @@ public class JobTests
         var level = Run(Custom, flag: flag, badeline: badeline);
         Assert.Equal(flag != null, level.Session.GetFlag(Done));
         Assert.Equal(badeline, Has<BadelineCrying>(level));
-        Assert.True(Has<CS06_BossEnd>(level));
+        Assert.False(Has<CS06_BossEnd>(level));
     }
 
     // Job 4 on the game's own map; job 1 on a custom map after Unload.
@@ -63,7 +63,7 @@ public class JobTests
     {
         var level = Run(sid, unload, room: new[] { Done, Defeated });
         Assert.False(Has<CS06_BossEnd>(level));
-        Assert.True(Has<BadelineCrying>(level) && Has<FinalBoss>(level));
+        Assert.True(level.Entities.OfType<BadelineCrying>().Count() == 2 && Has<FinalBoss>(level));
     }
 
     [Theory]
