@@ -55,7 +55,7 @@ public class JobTests
         Assert.False(Has<CS06_BossEnd>(level));
     }
 
-    // Job 4 on the game's own map; job 1 on a custom map after Unload.
+    // The game's own map, and a custom map after Unload.
     [Theory]
     [InlineData("Celeste/6-Reflection", false)]
     [InlineData(Custom, true)]
